@@ -1,0 +1,28 @@
+namespace br.ixvanor.produto.servicos.Entidades
+{
+    using System;
+
+    /// <summary>
+    /// Catalogue item. Only EnviadoEm can be written from outside.
+    /// </summary>
+    public class IntegracaoW3ListaDeTrilhasItem
+    {
+        public virtual int Id { get; protected set; }
+
+        public virtual int CodItemExterno { get; protected set; }
+
+        public virtual string NomItemPTBR { get; protected set; }
+
+        public virtual string NomItemENUS { get; protected set; }
+
+        public virtual string NomItemESES { get; protected set; }
+
+        public virtual int NumSequencia { get; protected set; }
+
+        public virtual bool EstaAtivo { get; protected set; }
+
+        public virtual DateTime CriadoEm { get; protected set; }
+
+        public virtual DateTime? EnviadoEm { get; set; }
+    }
+}

@@ -1,0 +1,42 @@
+using System;
+using br.ixvanor.produto.servicos.Servicos;
+using br.ixvanor.produto.servicos.Windsor;
+using Castle.Windsor;
+using log4net;
+using Quartz;
+
+namespace br.ixvanor.produto.servicos.Jobs
+{
+    public class JobDeCopiarTrilhaIndiv : IJob
+    {
+        private readonly ILog _log;
+        private readonly ServicoDeTrilhaIndividualCopia _servicoTrilhaIndividualCopia;
+
+        public JobDeCopiarTrilhaIndiv()
+        {
+            IWindsorContainer windsorContainer = ContainerBootstrapper.Instance.Container;
+
+            _servicoTrilhaIndividualCopia = windsorContainer.Resolve<ServicoDeTrilhaIndividualCopia>();
+
+            _log = LogManager.GetLogger(GetType());
+        }
+
+        /// <summary>
+        /// Only the start and end are logged here; the resolved copy service is not called by this
+        /// method.
+        /// </summary>
+        public void Execute(IJobExecutionContext context)
+        {
+            try
+            {
+                _log.Info(string.Format("Início da execução do job de copia de trilha indiv"));
+
+                _log.Info(string.Format("Fim da execução do job de copia de trilha indiv"));
+            }
+            catch (Exception ex)
+            {
+                _log.Error(ex.Message, ex);
+            }
+        }
+    }
+}

@@ -1,0 +1,44 @@
+using System;
+using br.ixvanor.produto.servicos.Servicos;
+using br.ixvanor.produto.servicos.Windsor;
+using Castle.Windsor;
+using log4net;
+using Quartz;
+
+namespace br.ixvanor.produto.servicos.Jobs
+{
+    /// <summary>
+    /// Starts the bulk integration through ServicoDeIntegracaoEmMassa on each trigger.
+    /// </summary>
+    public class JobDeExecutarIntegracaoEmMassa : IJob
+    {
+        private readonly ILog _log;
+        private readonly ServicoDeIntegracaoEmMassa _servicoIntegracaoEmMassa;
+
+        public JobDeExecutarIntegracaoEmMassa()
+        {
+            IWindsorContainer windsorContainer = ContainerBootstrapper.Instance.Container;
+
+            _servicoIntegracaoEmMassa = windsorContainer.Resolve<ServicoDeIntegracaoEmMassa>();
+
+            _log = LogManager.GetLogger(GetType());
+        }
+
+        public void Execute(IJobExecutionContext context)
+        {
+            try
+            {
+                _log.Info(string.Format("Início da execução do job de integração em massa"));
+
+                _servicoIntegracaoEmMassa.IniciarIntegracao();
+
+                _log.Info(string.Format("Fim da execução do job de integração em massa"));
+            }
+            catch (Exception ex)
+            {
+                // Errors are logged and swallowed so the job always ends normally for Quartz.
+                _log.Error(ex.Message, ex);
+            }
+        }
+    }
+}

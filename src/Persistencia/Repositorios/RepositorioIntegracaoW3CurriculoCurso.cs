@@ -1,0 +1,37 @@
+using System.Collections.Generic;
+using System.Linq;
+using br.ixvanor.produto.servicos.Entidades;
+using NHibernate;
+using NHibernate.Linq;
+
+namespace br.ixvanor.produto.servicos.Persistencia.Repositorios
+{
+    public class RepositorioIntegracaoW3CurriculoCurso
+    {
+        private readonly ISession _session;
+
+        public RepositorioIntegracaoW3CurriculoCurso(ISession session)
+        {
+            _session = session;
+        }
+
+        /// <summary>
+        /// A null EnviadoEm marks an item as not yet sent, and ToList loads the rows at once.
+        /// </summary>
+        public IEnumerable<IntegracaoW3CurriculoCurso> ObterTodosOsItensQueAindaNaoForamEnviados()
+        {
+            return _session.Query<IntegracaoW3CurriculoCurso>().Where(item => !item.EnviadoEm.HasValue).ToList();
+        }
+
+        /// <summary>
+        /// A null code matches no rows, because SQL compares it with = rather than IS NULL.
+        /// </summary>
+        public IEnumerable<IntegracaoW3CurriculoCurso> ObterTodosOsItensDoUsuarioQueAindaNaoForamEnviados(string codFuncionarioExterno)
+        {
+            return _session.Query<IntegracaoW3CurriculoCurso>().Where(
+                item => !item.EnviadoEm.HasValue 
+                    && item.CodFuncionarioExterno == codFuncionarioExterno
+            ).ToList();
+        }
+    }
+}

@@ -1,0 +1,41 @@
+using System.Collections.Generic;
+using System.Linq;
+using br.ixvanor.produto.servicos.Entidades;
+using NHibernate;
+using NHibernate.Linq;
+
+namespace br.ixvanor.produto.servicos.Persistencia.Repositorios
+{
+    public class RepositorioIntegracaoW3ListaDeConteudosDasTrilhasItem
+    {
+        private readonly ISession _session;
+
+        public RepositorioIntegracaoW3ListaDeConteudosDasTrilhasItem(ISession session)
+        {
+            _session = session;
+        }
+
+        /// <summary>
+        /// A null EnviadoEm marks an item as not yet sent, and the list is loaded at once.
+        /// </summary>
+        public IEnumerable<IntegracaoW3ListaDeConteudosDasTrilhasItem> ObterTodosOsItensQueAindaNaoForamEnviados()
+        {
+            return _session.Query<IntegracaoW3ListaDeConteudosDasTrilhasItem>().Where(item => !item.EnviadoEm.HasValue).ToList();
+        }
+
+        public IntegracaoW3ListaDeConteudosDasTrilhasItem ObterPeloId(int id)
+        { 
+            // Get returns null when no row has this id.
+            return _session.Get<IntegracaoW3ListaDeConteudosDasTrilhasItem>(id);
+        }
+
+        /// <summary>
+        /// Rebuilds the listing in the database, so run it before reading unsent items to include
+        /// new rows.
+        /// </summary>
+        public void ExecutarAProcedureParaAtualizarAListagem()
+        {
+            _session.CreateSQLQuery("EXEC PROC_AtualizarIntegracaoW3ListaDeConteudosDasTrilhas").UniqueResult();
+        }
+    }
+}
