@@ -91,7 +91,11 @@ namespace br.ixvanor.produto.servicos
 
             CriarJobDoAgendadorDeEncerramentoAutomatico();
             _log.Info("Criado o job do agendador de encerramento automático dos eventos online.");
+            CriarJobDoAgendadorDeEncerramentoAutomaticoDosProgramas();
+            _log.Info("Criado o job do agendador de encerramento automático dos programas.");
             CriarJobDeEncerramentoDeEventosFinalizados();
+            CriarJobDeCopiarTrilhaIndiv();
+            _log.Info("Criado o job de copia de trilha indiv.");
             CriarJobDeExecutarIntegracaoEmMassa();
             _log.Info("Criado o job de executar a integração em massa.");
             CriarJobDeAtualizacaoDoDashboardMinhaEquipe();
@@ -109,22 +113,22 @@ namespace br.ixvanor.produto.servicos
                         
             // Shutdown(true) waits for running jobs to finish.
             if (_schedulerDeEncerramentoAutomaticoDosEventos != null)
-                _schedulerDeEncerramentoAutomaticoDosEventos.Shutdown(true);
+                _schedulerDeEncerramentoAutomaticoDosEventos.Shutdown(true).Wait();
 
             // This field holds the same default scheduler as the ones below, so this call without
             // waiting already stops the jobs scheduled on it.
             if (_schedulerDoAgendadorDeEncerramentoAutomatico != null)
-                _schedulerDoAgendadorDeEncerramentoAutomatico.Shutdown();
+                _schedulerDoAgendadorDeEncerramentoAutomatico.Shutdown().Wait();
             if(_schedulerDeEncerramentoDosEventosFinalizados!=null)
-                _schedulerDeEncerramentoDosEventosFinalizados.Shutdown(true);
+                _schedulerDeEncerramentoDosEventosFinalizados.Shutdown(true).Wait();
             if (_schedulerDeCopiarTrilha != null)
-                _schedulerDeCopiarTrilha.Shutdown(true);
+                _schedulerDeCopiarTrilha.Shutdown(true).Wait();
             if(_schedulerDeExecutarImportacaoEmMassa!=null)
-                _schedulerDeExecutarImportacaoEmMassa.Shutdown(true);
+                _schedulerDeExecutarImportacaoEmMassa.Shutdown(true).Wait();
             if(_schedulerDeAtualizacaoDoDashboardMinhaEquipe!=null)
-                _schedulerDeAtualizacaoDoDashboardMinhaEquipe.Shutdown(true);
+                _schedulerDeAtualizacaoDoDashboardMinhaEquipe.Shutdown(true).Wait();
             if(_schedulerDeAtualizacaoDeAgendamentosDiversos!=null)
-                _schedulerDeAtualizacaoDeAgendamentosDiversos.Shutdown(true);
+                _schedulerDeAtualizacaoDeAgendamentosDiversos.Shutdown(true).Wait();
 
             _log.Info("TSchedulers encerrados.");
 
@@ -221,22 +225,22 @@ namespace br.ixvanor.produto.servicos
             // StdSchedulerFactory.GetDefaultScheduler returns the same named scheduler each time.
             // All six fields below share one instance, and every job except the Windsor-resolved
             // one runs on it.
-            _schedulerDoAgendadorDeEncerramentoAutomatico = StdSchedulerFactory.GetDefaultScheduler();
+            _schedulerDoAgendadorDeEncerramentoAutomatico = StdSchedulerFactory.GetDefaultScheduler().Result;
             _schedulerDoAgendadorDeEncerramentoAutomatico.Start();
 
-            _schedulerDeEncerramentoDosEventosFinalizados = StdSchedulerFactory.GetDefaultScheduler();
+            _schedulerDeEncerramentoDosEventosFinalizados = StdSchedulerFactory.GetDefaultScheduler().Result;
             _schedulerDeEncerramentoDosEventosFinalizados.Start();
 
-            _schedulerDeCopiarTrilha = StdSchedulerFactory.GetDefaultScheduler();
+            _schedulerDeCopiarTrilha = StdSchedulerFactory.GetDefaultScheduler().Result;
             _schedulerDeCopiarTrilha.Start();
 
-            _schedulerDeExecutarImportacaoEmMassa = StdSchedulerFactory.GetDefaultScheduler();
+            _schedulerDeExecutarImportacaoEmMassa = StdSchedulerFactory.GetDefaultScheduler().Result;
             _schedulerDeExecutarImportacaoEmMassa.Start();
 
-            _schedulerDeAtualizacaoDoDashboardMinhaEquipe = StdSchedulerFactory.GetDefaultScheduler();
+            _schedulerDeAtualizacaoDoDashboardMinhaEquipe = StdSchedulerFactory.GetDefaultScheduler().Result;
             _schedulerDeAtualizacaoDoDashboardMinhaEquipe.Start();
 
-            _schedulerDeAtualizacaoDeAgendamentosDiversos = StdSchedulerFactory.GetDefaultScheduler();
+            _schedulerDeAtualizacaoDeAgendamentosDiversos = StdSchedulerFactory.GetDefaultScheduler().Result;
             _schedulerDeAtualizacaoDeAgendamentosDiversos.Start();
         }
 
@@ -256,7 +260,40 @@ namespace br.ixvanor.produto.servicos
                                                                                   .RepeatForever())
                                                         .Build();
 
-            _schedulerDoAgendadorDeEncerramentoAutomatico.ScheduleJob(jobDoAgendadorDeEncerramentoAutomatico, triggerDoAgendadorDeEncerramentoAutomatico);
+            _schedulerDoAgendadorDeEncerramentoAutomatico.ScheduleJob(jobDoAgendadorDeEncerramentoAutomatico, triggerDoAgendadorDeEncerramentoAutomatico).Wait();
+        }
+
+        private void CriarJobDoAgendadorDeEncerramentoAutomaticoDosProgramas()
+        {
+            var jobDoAgendadorDeEncerramentoAutomaticoDosProgramas = JobBuilder.Create<JobDeAgendamentoDoEncerramentoAutomaticoDosProgramas>()
+                                            .WithIdentity("Job_AgendadorDeEncerramentoAutomaticoDosProgramas", "AgendadorDeEncerramentoAutomatico")
+                                            .Build();
+
+            var triggerDoAgendadorDeEncerramentoAutomaticoDosProgramas = TriggerBuilder.Create()
+                                                        .WithIdentity("Trigger_AgendadorDeEncerramentoAutomaticoDosProgramas", "AgendadorDeEncerramentoAutomatico")
+                                                        .ForJob("Job_AgendadorDeEncerramentoAutomaticoDosProgramas", "AgendadorDeEncerramentoAutomatico")
+                                                        .StartAt(default(DateTimeOffset))
+                                                        .WithSimpleSchedule(x => x.WithIntervalInMinutes(Constantes.IntervaloParaExecucaoDeJobDeAgendamento)
+                                                                                  .RepeatForever())
+                                                        .Build();
+
+            _schedulerDoAgendadorDeEncerramentoAutomatico.ScheduleJob(jobDoAgendadorDeEncerramentoAutomaticoDosProgramas, triggerDoAgendadorDeEncerramentoAutomaticoDosProgramas).Wait();
+        }
+
+        private void CriarJobDeCopiarTrilhaIndiv()
+        {
+            var jobDeCopiarTrilhaIndiv = JobBuilder.Create<JobDeCopiarTrilhaIndiv>()
+                .WithIdentity("Job_CopiarTrilhaIndiv", "CopiarTrilhaIndiv")
+                .Build();
+
+            var triggerDoJobDeCopiarTrilhaIndiv = TriggerBuilder.Create()
+                .WithIdentity("Trigger_CopiarTrilhaIndiv", "CopiarTrilhaIndiv")
+                .ForJob("Job_CopiarTrilhaIndiv", "CopiarTrilhaIndiv")
+                .StartNow()
+                .WithSimpleSchedule(x => x.WithIntervalInMinutes(Constantes.IntervaloParaExecucaoDeJobDeCopiaTrilha).RepeatForever())
+                .Build();
+
+            _schedulerDeCopiarTrilha.ScheduleJob(jobDeCopiarTrilhaIndiv, triggerDoJobDeCopiarTrilhaIndiv).Wait();
         }
 
         private void CriarJobDeEncerramentoDeEventosFinalizados()
@@ -272,7 +309,7 @@ namespace br.ixvanor.produto.servicos
                 .WithSimpleSchedule(x => x.WithIntervalInMinutes(Constantes.IntervaloParaExecucaoDeJobDeEncerramento).RepeatForever())
                 .Build();
 
-            _schedulerDeEncerramentoDosEventosFinalizados.ScheduleJob(jobDeEncerramentoDeEventosFinalizados, triggerJobDeEncerramentoDeEventosFinalizados);
+            _schedulerDeEncerramentoDosEventosFinalizados.ScheduleJob(jobDeEncerramentoDeEventosFinalizados, triggerJobDeEncerramentoDeEventosFinalizados).Wait();
         }
 
         private void CriarJobDeExecutarIntegracaoEmMassa()
@@ -288,7 +325,7 @@ namespace br.ixvanor.produto.servicos
                                                         .WithSimpleSchedule(x => x.WithIntervalInMinutes(Constantes.IntervaloParaExecucaoDeJobDeIntegracaoEmMassa).RepeatForever())
                                                         .Build();
 
-            _schedulerDeExecutarImportacaoEmMassa.ScheduleJob(jobDeExecutarIntegracaoEmMassa, triggerDoJobDeExecutarIntegracaoEmMassa);
+            _schedulerDeExecutarImportacaoEmMassa.ScheduleJob(jobDeExecutarIntegracaoEmMassa, triggerDoJobDeExecutarIntegracaoEmMassa).Wait();
         }
 
         private void CriarJobDeAtualizacaoDoDashboardMinhaEquipe()
@@ -308,7 +345,7 @@ namespace br.ixvanor.produto.servicos
                                                         .WithSimpleSchedule(x => x.WithIntervalInMinutes(Constantes.IntervaloParaExecucaoDeJobDeAtualizacaoDoDashboardMinhaEquipe).RepeatForever())
                                                         .Build();
 
-            _schedulerDeAtualizacaoDoDashboardMinhaEquipe.ScheduleJob(jobDeAtualizacaoDoDashboardMinhaEquipe, triggerDoJobDeAtualizacaoDoDashboardMinhaEquipe);
+            _schedulerDeAtualizacaoDoDashboardMinhaEquipe.ScheduleJob(jobDeAtualizacaoDoDashboardMinhaEquipe, triggerDoJobDeAtualizacaoDoDashboardMinhaEquipe).Wait();
         }
 
         private void CriarJobDeAtualizacaoDeAgendamentosDiversos()
@@ -328,7 +365,7 @@ namespace br.ixvanor.produto.servicos
                                                         .WithSimpleSchedule(x => x.WithIntervalInMinutes(Constantes.IntervaloParaExecucaoDeJobDeAtualizacaoDeAgendamentosDiversos).RepeatForever())
                                                         .Build();
 
-            _schedulerDeAtualizacaoDeAgendamentosDiversos.ScheduleJob(jobDeAtualizacaoDeAgendamentosDiversos, triggerDoJobDeAtualizacaoDeAgendamentosDiversos);
+            _schedulerDeAtualizacaoDeAgendamentosDiversos.ScheduleJob(jobDeAtualizacaoDeAgendamentosDiversos, triggerDoJobDeAtualizacaoDeAgendamentosDiversos).Wait();
         }
 
 

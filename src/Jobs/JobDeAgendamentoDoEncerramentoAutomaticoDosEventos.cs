@@ -8,6 +8,7 @@ using br.ixvanor.produto.servicos.Windsor;
 using Castle.Windsor;
 using log4net;
 using Quartz;
+using System.Threading.Tasks;
 using Quartz.Impl;
 using Quartz.Impl.Matchers;
 
@@ -31,7 +32,7 @@ namespace br.ixvanor.produto.servicos.Jobs
             _log = LogManager.GetLogger(GetType());
         }
 
-        public void Execute(IJobExecutionContext context)
+        public Task Execute(IJobExecutionContext context)
         {
             try
             {
@@ -45,6 +46,8 @@ namespace br.ixvanor.produto.servicos.Jobs
                 // the next run tries again.
                 _log.Error(ex.Message, ex);
             }
+
+            return Task.CompletedTask;
         }
 
         private void AgendarEncerramentoAutomaticoDosEventosQueAindaNaoTerminaram()
@@ -72,7 +75,7 @@ namespace br.ixvanor.produto.servicos.Jobs
             // trigger name follows the same rule.
             var jobName = $"Job_EncerramentoAutomaticoDoEvento_{eventoAoVivo.Id}";
 
-            var jobKeys = _scheduler.GetJobKeys(GroupMatcher<JobKey>.GroupEquals("EncerramentoAutomaticoDeEvento"));
+            var jobKeys = _scheduler.GetJobKeys(GroupMatcher<JobKey>.GroupEquals("EncerramentoAutomaticoDeEvento")).Result;
 
             // Jobs already registered are skipped, which keeps reruns idempotent; ScheduleJob
             // would throw on a duplicate key and stop the rest of the loop.
@@ -93,7 +96,7 @@ namespace br.ixvanor.produto.servicos.Jobs
                                         .ForJob(jobName, "EncerramentoAutomaticoDeEvento")
                                         .Build();
 
-            _scheduler.ScheduleJob(agendamentoDoJob, trigger);
+            _scheduler.ScheduleJob(agendamentoDoJob, trigger).Wait();
             
         }
 

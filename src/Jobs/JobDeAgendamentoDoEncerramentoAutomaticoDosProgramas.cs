@@ -8,6 +8,7 @@ using br.ixvanor.produto.servicos.Windsor;
 using Castle.Windsor;
 using log4net;
 using Quartz;
+using System.Threading.Tasks;
 using Quartz.Impl;
 using Quartz.Impl.Matchers;
 
@@ -31,7 +32,7 @@ namespace br.ixvanor.produto.servicos.Jobs
             _log = LogManager.GetLogger(GetType());
         }
 
-        public void Execute(IJobExecutionContext context)
+        public Task Execute(IJobExecutionContext context)
         {
             try
             {
@@ -41,6 +42,8 @@ namespace br.ixvanor.produto.servicos.Jobs
             {
                 _log.Error(ex.Message, ex);
             }
+
+            return Task.CompletedTask;
         }
 
         private void AgendarEncerramentoAutomaticoDosProgramasQueAindaNaoTerminaram()
@@ -70,7 +73,7 @@ namespace br.ixvanor.produto.servicos.Jobs
         {
             var jobName = $"Job_EncerramentoAutomaticoDoPrograma_{programa.Id}";
 
-            var jobKeys = _scheduler.GetJobKeys(GroupMatcher<JobKey>.GroupEquals("EncerramentoAutomaticoDePrograma"));
+            var jobKeys = _scheduler.GetJobKeys(GroupMatcher<JobKey>.GroupEquals("EncerramentoAutomaticoDePrograma")).Result;
 
             // An existing job key means the program was already scheduled; ScheduleJob would throw
             // on a duplicate key.
@@ -91,7 +94,7 @@ namespace br.ixvanor.produto.servicos.Jobs
                                         .ForJob(jobName, "EncerramentoAutomaticoDePrograma")
                                         .Build();
 
-            _scheduler.ScheduleJob(agendamentoDoJob, trigger);
+            _scheduler.ScheduleJob(agendamentoDoJob, trigger).Wait();
         }
     }
 }

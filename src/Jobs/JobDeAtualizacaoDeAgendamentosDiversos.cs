@@ -4,6 +4,7 @@ using br.ixvanor.produto.servicos.Windsor;
 using Castle.Windsor;
 using log4net;
 using Quartz;
+using System.Threading.Tasks;
 
 namespace br.ixvanor.produto.servicos.Jobs
 {
@@ -26,7 +27,7 @@ namespace br.ixvanor.produto.servicos.Jobs
             _log = LogManager.GetLogger(GetType());
         }
 
-        public void Execute(IJobExecutionContext context)
+        public Task Execute(IJobExecutionContext context)
         {
             try
             {
@@ -41,6 +42,8 @@ namespace br.ixvanor.produto.servicos.Jobs
                 // Errors are logged and swallowed so the job always ends normally for Quartz.
                 _log.Error(ex.Message, ex);
             }
+
+            return Task.CompletedTask;
         }
     }
 }

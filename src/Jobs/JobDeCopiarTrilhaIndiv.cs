@@ -4,6 +4,7 @@ using br.ixvanor.produto.servicos.Windsor;
 using Castle.Windsor;
 using log4net;
 using Quartz;
+using System.Threading.Tasks;
 
 namespace br.ixvanor.produto.servicos.Jobs
 {
@@ -21,15 +22,13 @@ namespace br.ixvanor.produto.servicos.Jobs
             _log = LogManager.GetLogger(GetType());
         }
 
-        /// <summary>
-        /// Only the start and end are logged here; the resolved copy service is not called by this
-        /// method.
-        /// </summary>
-        public void Execute(IJobExecutionContext context)
+        public Task Execute(IJobExecutionContext context)
         {
             try
             {
                 _log.Info(string.Format("Início da execução do job de copia de trilha indiv"));
+
+                _servicoTrilhaIndividualCopia.CopiaTrilhaIndiv();
 
                 _log.Info(string.Format("Fim da execução do job de copia de trilha indiv"));
             }
@@ -37,6 +36,8 @@ namespace br.ixvanor.produto.servicos.Jobs
             {
                 _log.Error(ex.Message, ex);
             }
+
+            return Task.CompletedTask;
         }
     }
 }

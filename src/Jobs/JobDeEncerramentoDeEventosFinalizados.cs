@@ -3,6 +3,7 @@ using br.ixvanor.produto.servicos.Windsor;
 using Castle.Windsor;
 using log4net;
 using Quartz;
+using System.Threading.Tasks;
 
 using System;
 
@@ -24,7 +25,7 @@ namespace br.ixvanor.produto.servicos.Jobs
         /// The async close is waited on so the job does not return before the work ends and so its
         /// errors reach this catch.
         /// </summary>
-        public void Execute(IJobExecutionContext context)
+        public Task Execute(IJobExecutionContext context)
         {
             try
             {
@@ -40,6 +41,8 @@ namespace br.ixvanor.produto.servicos.Jobs
             {
                 _log.Error(ex.Message, ex);
             }
+
+            return Task.CompletedTask;
         }
     }
 }

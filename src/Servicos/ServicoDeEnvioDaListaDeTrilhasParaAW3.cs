@@ -54,6 +54,7 @@ namespace br.ixvanor.produto.servicos.Servicos
 
             if (itensAtivos.Any())
             {
+                AutenticarNaW3().Wait();
                 foiAutenticadoNaW3 = true;
                 var foiEnviado = EnviarOsItensAtivos(itensAtivos);
 

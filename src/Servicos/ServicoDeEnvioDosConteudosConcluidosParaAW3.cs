@@ -12,7 +12,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using br.ixvanor.produto.servicos.Entidades;
-using br.ixvanor.produto.servicos.Entidades.Enum;
 using br.ixvanor.produto.servicos.Persistencia;
 using br.ixvanor.produto.servicos.Persistencia.Repositorios;
 using log4net;

@@ -49,5 +49,44 @@ namespace br.ixvanor.produto.servicos.Persistencia.Repositorios
                 )
                 .ToList();
         }
+
+        /// <summary>
+        /// The same filter over every agenda that has already ended.
+        /// </summary>
+        public IEnumerable<AlunoAgenda> ObterTodosEmQueOAlunoAcessouAVideoConferenciaEAindaNaoFoiRegistradaAPresenca()
+        {
+            return ObterTodosEmQueOAlunoAcessouEAindaNaoFoiRegistradaAPresenca(agenda => true);
+        }
+
+        /// <summary>
+        /// The same filter over every agenda with an external link that has already ended.
+        /// </summary>
+        public IEnumerable<AlunoAgenda> ObterTodosEmQueOAlunoAcessouWebinarExternoEAindaNaoFoiRegistradaAPresenca()
+        {
+            return ObterTodosEmQueOAlunoAcessouEAindaNaoFoiRegistradaAPresenca(agenda => agenda.EhWebinarExterno);
+        }
+
+        /// <summary>
+        /// JaTerminou is not mapped, so the agendas are filtered in memory. The student is fetched
+        /// with the row, because the caller reads it after the session is closed.
+        /// </summary>
+        private IEnumerable<AlunoAgenda> ObterTodosEmQueOAlunoAcessouEAindaNaoFoiRegistradaAPresenca(Func<Agenda, bool> filtroDaAgenda)
+        {
+            var idsDasAgendas = _session.Query<Agenda>().ToList()
+                .Where(x => x.JaTerminou() && filtroDaAgenda(x))
+                .Select(x => x.Id)
+                .ToList();
+
+            return _session.Query<AlunoAgenda>()
+                .Where(x =>
+                    x.AcessouVideoConferencia == true &&
+                    x.Compareceu != true &&
+                    x.Status == AlunoAgendaStatus.Aprovado
+                )
+                .Fetch(x => x.Aluno)
+                .ToList()
+                .Where(x => idsDasAgendas.Contains(x.IdDaAgenda))
+                .ToList();
+        }
     }
 }

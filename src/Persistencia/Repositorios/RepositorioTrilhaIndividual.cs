@@ -1,4 +1,8 @@
+using System.Collections.Generic;
+using System.Linq;
+using br.ixvanor.produto.servicos.Entidades;
 using NHibernate;
+using NHibernate.Linq;
 
 namespace br.ixvanor.produto.servicos.Persistencia.Repositorios
 {
@@ -9,6 +13,16 @@ namespace br.ixvanor.produto.servicos.Persistencia.Repositorios
         public RepositorioTrilhaIndividual(ISession session)
         {
             _session = session;
+        }
+
+        /// <summary>
+        /// Enrolments whose user has no individual copy of the enrolled trail.
+        /// </summary>
+        public List<UsuariosTrilha> ObterUsuarioTrilhaSemTrilhaIndiv()
+        {
+            return _session.Query<UsuariosTrilha>()
+                .Where(x => !_session.Query<TrilhaIndiv>().Any(y => y.IdUsuario == x.IdUsuario && y.IdTrilha == x.IdTrilha))
+                .ToList();
         }
 
         /// <summary>

@@ -16,8 +16,8 @@ namespace br.ixvanor.produto.servicos.Windsor.Installers
         {
             // StdSchedulerFactory.GetDefaultScheduler returns the same default scheduler on each
             // call, so both names resolve to one shared instance.
-            IScheduler schedulerDeEncerramentoDeProgamas = StdSchedulerFactory.GetDefaultScheduler();
-            IScheduler schedulerDeEncerramentoDeEventos = StdSchedulerFactory.GetDefaultScheduler();
+            IScheduler schedulerDeEncerramentoDeProgamas = StdSchedulerFactory.GetDefaultScheduler().Result;
+            IScheduler schedulerDeEncerramentoDeEventos = StdSchedulerFactory.GetDefaultScheduler().Result;
 
             container.Register(Component.For<IScheduler>().Instance(schedulerDeEncerramentoDeProgamas).Named(Constantes.SchedulerDeEncerramentoAutomaticoDosPorgramas));
             container.Register(Component.For<IScheduler>().Instance(schedulerDeEncerramentoDeEventos).Named(Constantes.SchedulerDeEncerramentoAutomaticoDosEventos));

@@ -1,0 +1,58 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Text;
+using br.ixvanor.produto.servicos;
+using Xunit;
+
+namespace Servicos.Testes
+{
+    public class ServicoTestes : Teste
+    {
+        [Fact]
+        public void OServicoIniciaSobOMonoServiceCopiaAsChavesParaOBancoEParaNoKill()
+        {
+            Configurar(("AtualizarChavesAgendador", "true"), ("TipoCarga", "antiga"), ("PossuiIntegracaoComAW3", "false"));
+            var raiz = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", ".."));
+            var trava = Path.Combine(Path.GetTempPath(), "servico-teste.lock");
+            File.Delete(trava);
+            var saida = new StringBuilder();
+            var processo = Process.Start(new ProcessStartInfo("mono-service", $"--no-daemon -l:{trava} Servicos.exe")
+            {
+                WorkingDirectory = Path.Combine(raiz, "src", "bin", "Debug", "net48"),
+                RedirectStandardOutput = true,
+                UseShellExecute = false
+            });
+            processo.OutputDataReceived += (s, e) => { lock (saida) saida.AppendLine(e.Data); };
+            processo.BeginOutputReadLine();
+            Func<string> texto = () => { lock (saida) return saida.ToString(); };
+
+            Esperar(() => texto().Contains("Tarefas cont"), 90);
+            Assert.Equal("C", Valor<string>("SELECT Valor FROM Configuracao WHERE Chave = 'TipoCarga'"));
+            Assert.Equal("false", Valor<string>("SELECT Valor FROM Configuracao WHERE Chave = 'AtualizarChavesAgendador'"));
+
+            Process.Start("kill", File.ReadAllText(trava).Trim()).WaitForExit();
+            Assert.True(processo.WaitForExit(60000));
+            Assert.Contains("Serviço encerrado.", texto());
+        }
+
+        [Fact]
+        public void AsChavesDoModuloNoBancoValemAntesDoAppConfigEOsIntervalosTemPadrao()
+        {
+            Configurar(("TipoCarga", "B"), ("IdiomaPrincipal", ""), ("IntervaloParaExecucaoDeJobDeAgendamento", "abc"),
+                ("IntervaloParaExecucaoDeJobDeAtualizacaoagendamentosDiversos", "30"), ("IntervaloParaExecucaoDeJobDeIntegracaoEmMassa", "x"));
+            Executar("INSERT INTO Configuracao (Modulo, Chave, Valor) VALUES ('OutroModulo', 'IntegracaoItensAC', 'N')");
+            GerenciadorChaves.ObtenhaInstancia().CarregueValores();
+
+            Assert.Equal("B", Constantes.TipoCarga);
+            Assert.Equal("PTBR", Constantes.IdiomaPrincipal);
+            Assert.Equal("S", Constantes.IntegracaoItensAC);
+            Assert.Equal("N", Constantes.RetornaValorBanco("IntegracaoItensAC"));
+            Assert.Equal("S", Constantes.RetornaValorBanco("IntegracaoItensPDI"));
+            Assert.Equal(15, Constantes.IntervaloParaExecucaoDeJobDeAgendamento);
+            Assert.Equal(30, Constantes.IntervaloParaExecucaoDeJobDeAtualizacaoDeAgendamentosDiversos);
+            Assert.Equal(0, Constantes.IntervaloParaExecucaoDeJobDeIntegracaoEmMassa);
+            Assert.True(Constantes.PossuiIntegracaoComAW3);
+        }
+    }
+}
