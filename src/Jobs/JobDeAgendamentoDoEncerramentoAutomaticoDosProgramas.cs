@@ -90,7 +90,7 @@ namespace br.ixvanor.produto.servicos.Jobs
 
             var trigger = TriggerBuilder.Create()
                                         .WithIdentity($"Trigger_EncerramentoAutomaticoDoPrograma_{programa.Id}", "EncerramentoAutomaticoDePrograma")
-                                        .StartAt(programa.FimRealUtc)
+                                        .StartAt(programa.FimRealUtc.ToLocalTime())
                                         .ForJob(jobName, "EncerramentoAutomaticoDePrograma")
                                         .Build();
 

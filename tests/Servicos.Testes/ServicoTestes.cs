@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Text;
 using br.ixvanor.produto.servicos;
 using Xunit;
@@ -27,7 +28,14 @@ namespace Servicos.Testes
             processo.BeginOutputReadLine();
             Func<string> texto = () => { lock (saida) return saida.ToString(); };
 
-            Esperar(() => texto().Contains("Tarefas cont"), 90);
+            var jobsImediatos = new[]
+            {
+                "EncerramentoDeEventosFinalizados.Job_EncerramentoDeEventosFinalizados", "CopiarTrilhaIndiv.Job_CopiarTrilhaIndiv",
+                "ExecutarIntegracaoEmMassa.Job_ExecutarIntegracaoEmMassa", "AtualizarDashboardMinhaEquipe.Job_AtualizarDashboardMinhaEquipe",
+                "AtualizacaoDeAgendamentosDiversos.Job_AtualizacaoDeAgendamentosDiversos"
+            };
+            Esperar(() => texto().Contains("Tarefas cont") && jobsImediatos.All(x => texto().Contains("Calling Execute on job " + x)), 90);
+            Assert.Contains("Criado o job do agendador de encerramento automático dos programas.", texto());
             Assert.Equal("C", Valor<string>("SELECT Valor FROM Configuracao WHERE Chave = 'TipoCarga'"));
             Assert.Equal("false", Valor<string>("SELECT Valor FROM Configuracao WHERE Chave = 'AtualizarChavesAgendador'"));
 
