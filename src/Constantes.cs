@@ -199,9 +199,8 @@ namespace br.ixvanor.produto.servicos
                 {
                     return configuracao;
                 }   
-                // If the key is also missing from appSettings, calling ToString on null throws
-                // NullReferenceException.
-                return ConfigurationManager.AppSettings[chave].ToString();
+                // Null when the key is also missing from appSettings.
+                return ConfigurationManager.AppSettings[chave];
             }
         }
 

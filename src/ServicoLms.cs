@@ -115,10 +115,10 @@ namespace br.ixvanor.produto.servicos
             if (_schedulerDeEncerramentoAutomaticoDosEventos != null)
                 _schedulerDeEncerramentoAutomaticoDosEventos.Shutdown(true).Wait();
 
-            // This field holds the same default scheduler as the ones below, so this call without
-            // waiting already stops the jobs scheduled on it.
+            // This field holds the same default scheduler as the ones below, so this call already
+            // stops the jobs scheduled on it, and the later calls do nothing.
             if (_schedulerDoAgendadorDeEncerramentoAutomatico != null)
-                _schedulerDoAgendadorDeEncerramentoAutomatico.Shutdown().Wait();
+                _schedulerDoAgendadorDeEncerramentoAutomatico.Shutdown(true).Wait();
             if(_schedulerDeEncerramentoDosEventosFinalizados!=null)
                 _schedulerDeEncerramentoDosEventosFinalizados.Shutdown(true).Wait();
             if (_schedulerDeCopiarTrilha != null)
@@ -147,8 +147,8 @@ namespace br.ixvanor.produto.servicos
 
         /// <summary>
         /// One-shot sync: when the database flag AtualizarChavesAgendador is "true", the listed
-        /// keys are copied from appSettings into the database. The flag is then reset to "false",
-        /// so the next start skips this step.
+        /// keys are copied from appSettings into the database; a key absent from appSettings keeps
+        /// its database value. The flag is then reset to "false", so the next start skips this step.
         /// </summary>
         private static void AtualizarChavesNoBanco()
         {
@@ -160,7 +160,8 @@ namespace br.ixvanor.produto.servicos
                 foreach (var chave in listaDeChaves)
                 {
                    var valor = ConfigurationManager.AppSettings[chave];
-                   SalvarConfiguracao(chave, valor);
+                   if (valor != null)
+                       SalvarConfiguracao(chave, valor);
                 }
                 SalvarConfiguracao("AtualizarChavesAgendador", "false");
             }
@@ -409,9 +410,8 @@ namespace br.ixvanor.produto.servicos
         }
 
         /// <summary>
-        /// WaitAll returns only after every loop notices the cancellation. Each loop checks only at
-        /// its top, so stopping may wait for a full send plus a sleep of
-        /// IntervaloDeEnvioW3EmMinutos.
+        /// WaitAll returns only after every loop notices the cancellation. The wait between rounds
+        /// ends at once, so stopping waits at most for the send that is running.
         /// </summary>
         private void EncerrarTarefasContinuas()
         {
@@ -432,8 +432,8 @@ namespace br.ixvanor.produto.servicos
             var container = ContainerBootstrapper.Instance.Container;
             var servicoDeEnvioDoCatalogoDaIxvanor = container.Resolve<ServicoDeEnvioDoCatalogoDaIxvanorParaOAcervoDaW3>();
 
-            // An exception skips the Sleep, so after a failure the send is retried immediately
-            // with no pause.
+            // A failed round also waits for the interval before the next one; the wait ends at
+            // once when the service stops.
             while (true)
             {
                 if (this._cancellationTokenSource != null && this._cancellationTokenSource.IsCancellationRequested)
@@ -446,13 +446,13 @@ namespace br.ixvanor.produto.servicos
                     _log.Info("Iniciando o envio do catalogo da ixvanor para o acervo da w3.");
                     servicoDeEnvioDoCatalogoDaIxvanor.EnviarOsItensQueAindaNaoForamEnviados();
                     _log.Info("Envio do catalogo da ixvanor para o acervo da w3 realizado.");
-
-                    Thread.Sleep(IntervaloDeEnvioW3EmMinutos);
                 }
                 catch (Exception ex)
                 {
                     _log.Error(ex.Message, ex);
                 }
+
+                this._cancellationTokenSource.Token.WaitHandle.WaitOne(IntervaloDeEnvioW3EmMinutos);
             }
         }
 
@@ -473,13 +473,13 @@ namespace br.ixvanor.produto.servicos
                     _log.Info("Iniciando o envio dos conteúdos concluídos para a w3.");
                     servicoDeEnvioDosConteudosConcluidosParaAW3.EnviarOsItensQueAindaNaoForamEnviados();
                     _log.Info("Envio dos conteúdos concluídos para a w3 realizado.");
-
-                    Thread.Sleep(IntervaloDeEnvioW3EmMinutos);
                 }
                 catch (Exception ex)
                 {
                     _log.Error(ex.Message, ex);
                 }
+
+                this._cancellationTokenSource.Token.WaitHandle.WaitOne(IntervaloDeEnvioW3EmMinutos);
             }
         }
 
@@ -513,13 +513,13 @@ namespace br.ixvanor.produto.servicos
                     _log.Info("Iniciando o envio da lista de conteúdos das trilhas para a w3.");
                     servicoDeEnvioDaListaDeConteudosDasTrilhasParaAW3.EnviarOsItensQueAindaNaoForamEnviados();
                     _log.Info("Envio da lista de conteúdos das trilhas para a w3 realizado.");
-
-                    Thread.Sleep(IntervaloDeEnvioW3EmMinutos);
                 }
                 catch (Exception ex)
                 {
                     _log.Error(ex.Message, ex);
                 }
+
+                this._cancellationTokenSource.Token.WaitHandle.WaitOne(IntervaloDeEnvioW3EmMinutos);
             }
         }
 
@@ -542,13 +542,13 @@ namespace br.ixvanor.produto.servicos
                     // EnviarOsItensQueAindaNaoForamEnviados.
                     servicoDeEnvioDosCurriculosParaAW3.EnviarOsCurriculos();
                     _log.Info("Envio dos currículos para a w3 realizado.");
-
-                    Thread.Sleep(IntervaloDeEnvioW3EmMinutos);
                 }
                 catch (Exception ex)
                 {
                     _log.Error(ex.Message, ex);
                 }
+
+                this._cancellationTokenSource.Token.WaitHandle.WaitOne(IntervaloDeEnvioW3EmMinutos);
             }
         }
         #endregion

@@ -113,7 +113,7 @@ namespace br.ixvanor.produto.servicos.Servicos
                 httpClient.DefaultRequestHeaders.Accept.Clear();
                 httpClient.DefaultRequestHeaders.Accept.Add(new System.Net.Http.Headers.MediaTypeWithQualityHeaderValue("application/json"));
 
-                var uriString = $"{uri.LocalPath}/Autenticacao/Autenticar?userName={usuario}&password={senha}";
+                var uriString = $"{uri.LocalPath}/Autenticacao/Autenticar?userName={Uri.EscapeDataString(usuario ?? string.Empty)}&password={Uri.EscapeDataString(senha ?? string.Empty)}";
 
                 // 60000 ms lease, so a pooled connection to this endpoint is closed and reopened
                 // at least once a minute.

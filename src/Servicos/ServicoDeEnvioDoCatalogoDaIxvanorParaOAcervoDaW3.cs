@@ -216,10 +216,18 @@ namespace br.ixvanor.produto.servicos.Servicos
                 else if (response.StatusDescription!= "OK")
                 {
                     // The error body is read as the validation return. When it includes per-item
-                    // results, each action, competency and message is added to the log line.
-                    var retorno = JsonConvert.DeserializeObject<IntegracaoW3AcervoPDIRetornoDTO>(response.Content);
-                    var mensagem = retorno.DcsMensagemValidacao;
-                    var resultados = retorno.ObjetoRetorno;
+                    // results, each action, competency and message is added to the log line. An
+                    // empty body or one that is not JSON is logged as it came.
+                    IntegracaoW3AcervoPDIRetornoDTO retorno = null;
+                    try
+                    {
+                        retorno = JsonConvert.DeserializeObject<IntegracaoW3AcervoPDIRetornoDTO>(response.Content);
+                    }
+                    catch (JsonException)
+                    {
+                    }
+                    var mensagem = retorno?.DcsMensagemValidacao ?? response.Content;
+                    var resultados = retorno?.ObjetoRetorno;
                     var detalhes = $" {mensagem}";
                     if (resultados != null) detalhes += $" Dados: {string.Join(", ", resultados.Select(x => $"Ação: {x.NomAcaoPTBR} - Competencia: {x.NomItemPTBR} - Erro: {x.DscMensagemValidacao}"))}";
 

@@ -226,7 +226,7 @@ namespace br.ixvanor.produto.servicos.Servicos
                 httpClient.DefaultRequestHeaders.Accept.Clear();
                 httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
 
-                var localPath = string.Format("{0}/Autenticacao/Autenticar?userName={1}&password={2}", uri.LocalPath, usuario, senha);
+                var localPath = string.Format("{0}/Autenticacao/Autenticar?userName={1}&password={2}", uri.LocalPath, Uri.EscapeDataString(usuario ?? string.Empty), Uri.EscapeDataString(senha ?? string.Empty));
                 ServicePointManager.FindServicePoint(new Uri(string.Format("{0}{1}", baseUrl, localPath))).ConnectionLeaseTimeout = (int)TimeSpan.FromMinutes(1).TotalMilliseconds;
                 var response = await httpClient.PostAsync(localPath, new StringContent(string.Empty)).ConfigureAwait(false);
                 response.EnsureSuccessStatusCode();

@@ -45,13 +45,18 @@ namespace br.ixvanor.produto.servicos.Servicos
             var cultureInfo = System.Threading.Thread.CurrentThread.CurrentCulture;
             System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("pt-BR");
 
-            
-            IEnumerable<IntegracaoW3CurriculoEnvioDTO> curriculos = ObterOsCurriculosQuePrecisamSerEnviados();
-            
-            // The previous culture is restored before sending, so only the reads and the DTO
-            // building run under pt-BR; JSON serialization and the HTTP calls run under the
-            // thread's original culture.
-            System.Threading.Thread.CurrentThread.CurrentCulture = cultureInfo;
+            IEnumerable<IntegracaoW3CurriculoEnvioDTO> curriculos;
+            try
+            {
+                curriculos = ObterOsCurriculosQuePrecisamSerEnviados();
+            }
+            finally
+            {
+                // The previous culture is restored before sending, even when a read fails, so only
+                // the reads and the DTO building run under pt-BR; JSON serialization and the HTTP
+                // calls run under the thread's original culture.
+                System.Threading.Thread.CurrentThread.CurrentCulture = cultureInfo;
+            }
 
 
             // With nothing pending, the method returns before any login, so no request reaches the
@@ -195,9 +200,8 @@ namespace br.ixvanor.produto.servicos.Servicos
                 httpClient.DefaultRequestHeaders.Accept.Clear();
                 httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
 
-                // The user and password travel in the query string and are not URL-encoded, so
-                // characters such as & or # in them change the request.
-                var localPath = string.Format("{0}/Autenticacao/Autenticar?userName={1}&password={2}", uri.LocalPath, usuario, senha);
+                // The user and password travel in the query string, URL-encoded.
+                var localPath = string.Format("{0}/Autenticacao/Autenticar?userName={1}&password={2}", uri.LocalPath, Uri.EscapeDataString(usuario ?? string.Empty), Uri.EscapeDataString(senha ?? string.Empty));
                 // Limita o tempo de vida da conexão no keep-alive pool
                 ServicePointManager.FindServicePoint(new Uri(string.Format("{0}{1}", baseUrl, localPath)))
                     .ConnectionLeaseTimeout = Convert.ToInt32(TimeSpan.FromMinutes(1).TotalMilliseconds);

@@ -33,7 +33,8 @@ namespace br.ixvanor.produto.servicos.Windsor
                 {
                     lock (LockObject)
                     {
-                        _instance = Bootstrap();
+                        if (_instance == null)
+                            _instance = Bootstrap();
                     }
                 }
 

@@ -78,6 +78,32 @@ namespace Servicos.Testes
         }
 
         [Fact]
+        public void UmaLinhaQueEntraNaFilaDuranteORecalculoFicaParaOProximo()
+        {
+            Limpar("FilaBanco", "TrilhaIndivItem", "TrilhaIndiv", "Usuario");
+            Executar("INSERT INTO Usuario (IdPessoa, Documento, Status) VALUES (11, '111', 'Ativo')");
+            var copia = Inserir("INSERT INTO TrilhaIndiv (IdUsuario, IdTrilha, DataCopia) VALUES (11, 5, @hoje)", new { hoje = DateTime.Today });
+            Executar("INSERT INTO TrilhaIndivItem (IdTrilhaIndiv, IdConteudo, TipoConteudoTrilha) VALUES (@copia, 20, 'CursoOnline')", new { copia });
+            Executar("INSERT INTO FilaBanco (Parametros1, Parametros2, Parametros3, NomeRotina) VALUES ('10', '20', '0', 'Recalculo'), (NULL, NULL, '5', 'Recalculo')");
+            // While each recalculation runs, the same pair and the same track enter the queue again.
+            Executar("ALTER PROCEDURE PROC_UsuarioCursoStatusProgOriginal RENAME TO PROC_Renomeada");
+            Executar(@"CREATE PROCEDURE PROC_UsuarioCursoStatusProgOriginal(IdUsuario INT, IdCurso INT, IdTrilha INT) LANGUAGE sql AS
+                       'INSERT INTO FilaBanco (Parametros1, Parametros2, Parametros3, NomeRotina) VALUES (IdUsuario, IdCurso, ''0'', ''Nova''), (NULL, NULL, ''5'', ''Nova'')'");
+            try
+            {
+                new JobDeAtualizacaoDeAgendamentosDiversos().Execute(null).Wait();
+            }
+            finally
+            {
+                Executar("DROP PROCEDURE PROC_UsuarioCursoStatusProgOriginal");
+                Executar("ALTER PROCEDURE PROC_Renomeada RENAME TO PROC_UsuarioCursoStatusProgOriginal");
+            }
+
+            Assert.Equal(new[] { "0", "0", "5", "5" }, Consultar<string>("SELECT Parametros3 FROM FilaBanco WHERE NomeRotina = 'Nova' ORDER BY Parametros3"));
+            Assert.Equal(0, Valor<int>("SELECT COUNT(*) FROM FilaBanco WHERE NomeRotina = 'Recalculo'"));
+        }
+
+        [Fact]
         public void SoOInscritoSemCopiaIndividualDaTrilhaPedeACopia()
         {
             Limpar("UsuariosTrilha", "TrilhaIndivItem", "TrilhaIndiv");

@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using br.ixvanor.produto.servicos;
 using Xunit;
 
@@ -13,7 +14,8 @@ namespace Servicos.Testes
         [Fact]
         public void OServicoIniciaSobOMonoServiceCopiaAsChavesParaOBancoEParaNoKill()
         {
-            Configurar(("AtualizarChavesAgendador", "true"), ("TipoCarga", "antiga"), ("PossuiIntegracaoComAW3", "false"));
+            Configurar(("AtualizarChavesAgendador", "true"), ("TipoCarga", "antiga"));
+            Executar("ALTER PROCEDURE PROC_AtualizarIntegracaoW3ListaDeCursos RENAME TO PROC_Renomeada");
             var raiz = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", ".."));
             var trava = Path.Combine(Path.GetTempPath(), "servico-teste.lock");
             File.Delete(trava);
@@ -34,13 +36,25 @@ namespace Servicos.Testes
                 "ExecutarIntegracaoEmMassa.Job_ExecutarIntegracaoEmMassa", "AtualizarDashboardMinhaEquipe.Job_AtualizarDashboardMinhaEquipe",
                 "AtualizacaoDeAgendamentosDiversos.Job_AtualizacaoDeAgendamentosDiversos"
             };
-            Esperar(() => texto().Contains("Tarefas cont") && jobsImediatos.All(x => texto().Contains("Calling Execute on job " + x)), 90);
+            try
+            {
+                Esperar(() => texto().Contains("Tarefas cont") && jobsImediatos.All(x => texto().Contains("Calling Execute on job " + x))
+                    && texto().ToLowerInvariant().Contains("proc_atualizarintegracaow3listadecursos"), 90);
+                Thread.Sleep(3000);
+            }
+            finally
+            {
+                Executar("ALTER PROCEDURE PROC_Renomeada RENAME TO PROC_AtualizarIntegracaoW3ListaDeCursos");
+            }
+            // A failed round of the W3 lists waits for the interval like a good one.
+            Assert.Single(texto().Split('\n'), x => x.Contains("Iniciando o envio da lista de cursos para a w3."));
             Assert.Contains("Criado o job do agendador de encerramento automático dos programas.", texto());
             Assert.Equal("C", Valor<string>("SELECT Valor FROM Configuracao WHERE Chave = 'TipoCarga'"));
             Assert.Equal("false", Valor<string>("SELECT Valor FROM Configuracao WHERE Chave = 'AtualizarChavesAgendador'"));
 
             Process.Start("kill", File.ReadAllText(trava).Trim()).WaitForExit();
-            Assert.True(processo.WaitForExit(60000));
+            // The W3 tasks stop without waiting out their interval of five minutes.
+            Assert.True(processo.WaitForExit(30000));
             Assert.Contains("Serviço encerrado.", texto());
         }
 

@@ -68,6 +68,21 @@ namespace Servicos.Testes
             Assert.Equal(4, Valor<int>("SELECT IdTreinamentoExterno FROM IntegracaoW3AcervoPDI WHERE EnviadoEm IS NULL"));
         }
 
+        [Fact]
+        public void UmItemSemVisibilidadeInterrompeOCatalogoSemEnviarNada()
+        {
+            PrepararAcervo();
+            Executar("INSERT INTO Curso (Id, Visibilidade) VALUES (1, 'Publico')");
+            InserirItemDoAcervo(1);
+            InserirItemDoAcervo(9);
+            var inicio = InicioDoRegistro();
+
+            Assert.ThrowsAny<Exception>(() => Servico<ServicoDeEnvioDoCatalogoDaIxvanorParaOAcervoDaW3>().EnviarOsItensQueAindaNaoForamEnviados());
+
+            Assert.Empty(Requisicoes(inicio, "/ImportacaoAcervoPdi"));
+            Assert.Equal(2, Pendentes("IntegracaoW3AcervoPDI"));
+        }
+
         private static void InserirAcoesConcluidas()
         {
             Limpar("IntegracaoW3AcoesConcluidas");

@@ -46,10 +46,10 @@ namespace br.ixvanor.produto.servicos.Persistencia.Repositorios
                             AtualizarUsuariosTrilhaOriginal(itemTrilha.IdUsuario, itemTrilha.IdConteudo);
                         }
                     }
-                    // This deletes every queue row for the track, including rows added after the
-                    // queue was read. Later entries for the same track in the in-memory list still
-                    // query the track again, but their pairs are skipped.
-                    DeletetarrRegistros(int.Parse(itemFila.Parametros3));
+                    // Deletes this row only, so a row added for the track after the queue was read
+                    // waits for the next run. Later entries for the same track in the in-memory
+                    // list still query the track again, but their pairs are skipped.
+                    DeletetarrRegistros(int.Parse(itemFila.Parametros3), itemFila.Id);
                 }
                 else
                 {
@@ -62,8 +62,7 @@ namespace br.ixvanor.produto.servicos.Persistencia.Repositorios
                         executados.Add(tple, idc);
                         AtualizarUsuariosTrilhaOriginal(idu, idc);
                     }
-                    // Deletes all rows for this user and content, not only the current one.
-                    DeletetarrRegistros(idu, idc);
+                    DeletetarrRegistros(idu, idc, itemFila.Id);
                 }
             }
         }
@@ -152,7 +151,7 @@ namespace br.ixvanor.produto.servicos.Persistencia.Repositorios
             }
         }
 
-        private void DeletetarrRegistros(int idUsuario, int idConteudo)
+        private void DeletetarrRegistros(int idUsuario, int idConteudo, int idFila)
         {
             string sqlConnection = ConfigurationManager.ConnectionStrings["Default"].ConnectionString;
             using (SqlConnection cnn = new SqlConnection(sqlConnection))
@@ -160,24 +159,25 @@ namespace br.ixvanor.produto.servicos.Persistencia.Repositorios
                 DynamicParameters param = new DynamicParameters();
                 param.Add("@Parametros1", idUsuario);
                 param.Add("@Parametros2", idConteudo);
+                param.Add("@Id", idFila);
 
                 var sqlQuery = @"delete from FilaBanco
-                                 where (Parametros1 = @Parametros1 and Parametros2 = @Parametros2);";
+                                 where (Parametros1 = @Parametros1 and Parametros2 = @Parametros2) and Id = @Id;";
 
                 cnn.Execute(sqlQuery, param);
             }
         }
-        private void DeletetarrRegistros(int idTrilha)
+        private void DeletetarrRegistros(int idTrilha, int idFila)
         {
             string sqlConnection = ConfigurationManager.ConnectionStrings["Default"].ConnectionString;
             using (SqlConnection cnn = new SqlConnection(sqlConnection))
             {
                 DynamicParameters param = new DynamicParameters();
                 param.Add("@Parametros3", idTrilha);
-                
+                param.Add("@Id", idFila);
 
                 var sqlQuery = @"delete from FilaBanco
-                                 where (Parametros3 = @Parametros3);";
+                                 where (Parametros3 = @Parametros3) and Id = @Id;";
 
                 cnn.Execute(sqlQuery, param);
             }

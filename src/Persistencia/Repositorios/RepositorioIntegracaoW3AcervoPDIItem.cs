@@ -76,7 +76,7 @@ namespace br.ixvanor.produto.servicos.Persistencia.Repositorios
                     visibilidadeQuery.SetParameter("id", idTreinamento);
                     visibilidadeQuery.SetCacheable(false);
                     // FirstOrDefault gives null when no row matches the id. The Equals call below
-                    // then throws, and the item is left without users.
+                    // then throws, and the catch stops the send.
                     string visibilidade = visibilidadeQuery.List<string>().FirstOrDefault();
 
                     if (visibilidade.Equals("Restrito"))
@@ -139,9 +139,8 @@ namespace br.ixvanor.produto.servicos.Persistencia.Repositorios
                 }
                 catch (Exception e)
                 {
-                    // The exception is built but not thrown, so a failing item is skipped with its
-                    // fields left unchanged and the loop moves on.
-                    var exc = new Exception(string.Format("Erro na obtencao de usuarios com visibilidade para o curso com id: {0}", idTreinamentoExterno));
+                    // A failing item stops the send, so no item goes out without its audience.
+                    throw new Exception(string.Format("Erro na obtencao de usuarios com visibilidade para o curso com id: {0}", idTreinamentoExterno), e);
                 }
             }
             return itens;
