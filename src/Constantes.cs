@@ -60,7 +60,7 @@ namespace br.ixvanor.produto.servicos
         /// <summary>
         /// These are plain names used as Windsor component keys, not configuration lookups.
         /// </summary>
-        public static string SchedulerDeEncerramentoAutomaticoDosPorgramas = "SchedulerDeEncerramentoAutomaticoDosPorgramas";
+        public static string SchedulerDeEncerramentoAutomaticoDosProgramas = "SchedulerDeEncerramentoAutomaticoDosProgramas";
 
         public static string SchedulerDeEncerramentoAutomaticoDosEventos = "SchedulerDeEncerramentoAutomaticoDosEventos";
 
@@ -176,10 +176,10 @@ namespace br.ixvanor.produto.servicos
                 return valorFlag;
             }
 
-            var valorPolicial = ConfigurationManager.AppSettings[chave];
-            if (!string.IsNullOrEmpty(valorPolicial))
+            var valorDoAppSettings = ConfigurationManager.AppSettings[chave];
+            if (!string.IsNullOrEmpty(valorDoAppSettings))
             {
-                return valorPolicial.ToString();
+                return valorDoAppSettings.ToString();
             }
 
             return valorFlag;

@@ -21,8 +21,8 @@ namespace br.ixvanor.produto.servicos
             // Otherwise control passes to the Service Control Manager.
             if (System.Environment.UserInteractive)
             {
-                var servico1 = new ServicoLms();
-                servico1.TestStartupAndStop(args);
+                var servico = new ServicoLms();
+                servico.TestStartupAndStop(args);
             }
             else
             {

@@ -28,8 +28,8 @@ namespace br.ixvanor.produto.servicos.DTO
         {
             foreach (var trilha in trilhas)
             {
-                var respota = new IntegracaoW3CurriculoEnvioRespostaDTO(trilha);
-                Respostas.Add(respota);
+                var resposta = new IntegracaoW3CurriculoEnvioRespostaDTO(trilha);
+                Respostas.Add(resposta);
             }
         }
 

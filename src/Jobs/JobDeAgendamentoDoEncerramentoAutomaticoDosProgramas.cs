@@ -28,7 +28,7 @@ namespace br.ixvanor.produto.servicos.Jobs
             IWindsorContainer windsorContainer = ContainerBootstrapper.Instance.Container;
             // The scheduler is resolved by the registered name held in that constant, so the
             // spelling must match the registration.
-            _scheduler = windsorContainer.Resolve<IScheduler>(Constantes.SchedulerDeEncerramentoAutomaticoDosPorgramas);
+            _scheduler = windsorContainer.Resolve<IScheduler>(Constantes.SchedulerDeEncerramentoAutomaticoDosProgramas);
             _log = LogManager.GetLogger(GetType());
         }
 

@@ -25,7 +25,7 @@ namespace br.ixvanor.produto.servicos.Servicos
         private readonly ILog _log;
 
         private readonly ClientSecrets _clientSecrets;
-        private readonly TokenResponse _tokenResposne;
+        private readonly TokenResponse _tokenResponse;
         private readonly UserCredential _credentials;
 
         protected readonly YouTubeService YoutubeService;
@@ -52,7 +52,7 @@ namespace br.ixvanor.produto.servicos.Servicos
                 ClientSecret = _clientSecret
             };
 
-            _tokenResposne = new TokenResponse()
+            _tokenResponse = new TokenResponse()
             {
                 RefreshToken = _refreshToken
             };
@@ -62,7 +62,7 @@ namespace br.ixvanor.produto.servicos.Servicos
             _credentials = new UserCredential(new GoogleAuthorizationCodeFlow(new GoogleAuthorizationCodeFlow.Initializer()
             {
                 ClientSecrets = _clientSecrets
-            }), "user", _tokenResposne);
+            }), "user", _tokenResponse);
 
             YoutubeService = new YouTubeService(new BaseClientService.Initializer()
             {
@@ -82,9 +82,9 @@ namespace br.ixvanor.produto.servicos.Servicos
 
             // If all retries fail, RetryFunction returns null. Reading Items on that result then
             // throws, as does First() on an empty list when the id is not found.
-            var lisBroadcast = RetryFunction(() => liveBroadcastsListRequest.Execute());
+            var listaDeBroadcasts = RetryFunction(() => liveBroadcastsListRequest.Execute());
 
-            var liveBroadcast = lisBroadcast.Items.First();
+            var liveBroadcast = listaDeBroadcasts.Items.First();
 
             if(liveBroadcast.Status.LifeCycleStatus == "live")
                 EncerrarTransmissaoDoLiveBroadcast(idDoLiveBroadcast);

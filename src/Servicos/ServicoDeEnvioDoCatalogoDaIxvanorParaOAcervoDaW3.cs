@@ -177,15 +177,15 @@ namespace br.ixvanor.produto.servicos.Servicos
             return $"tipo-conteudo={conteudo.TipoTreinamentoExterno}&id-conteudo={conteudo.IdTreinamentoExterno}";
         }
 
-        private bool EnviarOsItensParaAW3(IntegracaoW3AcervoPDIEnvioDTO envio, ConfiguracaoAPI cofiguracao)
+        private bool EnviarOsItensParaAW3(IntegracaoW3AcervoPDIEnvioDTO envio, ConfiguracaoAPI configuracao)
         {
-            var urlAPI = cofiguracao.Url;
+            var urlAPI = configuracao.Url;
             var cookieContainer = new System.Net.CookieContainer();
             var modulo = "/w3.pdi/";
             var cookies = new List<RestResponseCookie>();
             // A new token is requested for every group posted. The cookies returned with it are
             // sent back on the import request.
-            var tokenAcesso = GetToken(modulo, cofiguracao, out cookies);
+            var tokenAcesso = GetToken(modulo, configuracao, out cookies);
 
             using (var handler = new HttpClientHandler() { CookieContainer = cookieContainer })
             using (HttpClient apiClient = new HttpClient(handler))
@@ -242,11 +242,11 @@ namespace br.ixvanor.produto.servicos.Servicos
                 return false;
             };
         }
-        private string GetToken(string modulo, ConfiguracaoAPI cofiguracao, out List<RestResponseCookie> cookies)
+        private string GetToken(string modulo, ConfiguracaoAPI configuracao, out List<RestResponseCookie> cookies)
         {
-            var client_id = cofiguracao.Client_id;
-            var client_secret = cofiguracao.Client_secret;
-            var urlAPI = cofiguracao.Url;
+            var client_id = configuracao.Client_id;
+            var client_secret = configuracao.Client_secret;
+            var urlAPI = configuracao.Url;
             var uri = new Uri(urlAPI);
             var token = string.Empty;
 

@@ -118,16 +118,16 @@ namespace br.ixvanor.produto.servicos.Servicos
             return envio;
         }
 
-        private bool EnviarOsItensParaAW3(IntegracaoW3AcoesConcluidasEnvioDTO envio, ConfiguracaoAPI cofiguracao)
+        private bool EnviarOsItensParaAW3(IntegracaoW3AcoesConcluidasEnvioDTO envio, ConfiguracaoAPI configuracao)
         {
-            var baseUrl = cofiguracao.Url;
+            var baseUrl = configuracao.Url;
             var cookieContainer = new CookieContainer();
             // This is appended directly to the configured Url, so the send address and the token
             // address both fall under the same module path.
             var module = "/w3.pdi/";
             List<RestResponseCookie> cookies;
             //obtem o token
-            string token = GetToken(module, cofiguracao, out cookies);
+            string token = GetToken(module, configuracao, out cookies);
             var handler = new HttpClientHandler() { CookieContainer = cookieContainer };
             using (var httpClientHandler = handler)
             using (var httpClient = new HttpClient(httpClientHandler, true))
@@ -176,11 +176,11 @@ namespace br.ixvanor.produto.servicos.Servicos
 
         }
 
-        string GetToken(string modulo, ConfiguracaoAPI cofiguracao, out List<RestResponseCookie> cookies)
+        string GetToken(string modulo, ConfiguracaoAPI configuracao, out List<RestResponseCookie> cookies)
         {
-            var userName = cofiguracao.Client_id;
-            var password = cofiguracao.Client_secret;
-            var baseUrl = cofiguracao.Url;
+            var userName = configuracao.Client_id;
+            var password = configuracao.Client_secret;
+            var baseUrl = configuracao.Url;
             var url = new Uri(baseUrl);
 
             string tokenJson = string.Empty;

@@ -30,8 +30,8 @@ namespace br.ixvanor.produto.servicos.Servicos
 
             using (var session = SessionFactory.Instancia.ObterSessao())
             {
-                var respositorioEventoAoVivo = new RepositorioEventoAoVivo(session);
-                var eventoAoVivo = respositorioEventoAoVivo.ObterPeloId(idDoEvento);
+                var repositorioEventoAoVivo = new RepositorioEventoAoVivo(session);
+                var eventoAoVivo = repositorioEventoAoVivo.ObterPeloId(idDoEvento);
 
                 // FimRealUtc is compared with DateTime.UtcNow, so it must be stored in UTC. A
                 // local time would shift the cut-off by the server offset.

@@ -25,7 +25,7 @@ namespace br.ixvanor.produto.servicos.Persistencia.Repositorios
         /// </summary>
         public void ProcessarItens()
         {
-            List<FilaBanco> filaProcesso = ObterTrilhasAhProcessar();
+            List<FilaBanco> filaProcesso = ObterItensDaFilaAProcessar();
 
             // Keeps the user and content pairs already recalculated in this run, so the procedure
             // runs once per pair even when rows or tracks repeat it.
@@ -39,30 +39,30 @@ namespace br.ixvanor.produto.servicos.Persistencia.Repositorios
 
                     foreach (ConteudoTrilha itemTrilha in conteudoTrilha)
                     {
-                        Tuple<int, int> tple = new Tuple<int, int>(itemTrilha.IdUsuario, itemTrilha.IdConteudo);
-                        if (!executados.ContainsKey(tple))
+                        Tuple<int, int> chave = new Tuple<int, int>(itemTrilha.IdUsuario, itemTrilha.IdConteudo);
+                        if (!executados.ContainsKey(chave))
                         {
-                            executados.Add(tple, itemTrilha.IdConteudo);
+                            executados.Add(chave, itemTrilha.IdConteudo);
                             AtualizarUsuariosTrilhaOriginal(itemTrilha.IdUsuario, itemTrilha.IdConteudo);
                         }
                     }
                     // Deletes this row only, so a row added for the track after the queue was read
                     // waits for the next run. Later entries for the same track in the in-memory
                     // list still query the track again, but their pairs are skipped.
-                    DeletetarrRegistros(int.Parse(itemFila.Parametros3), itemFila.Id);
+                    DeletarRegistros(int.Parse(itemFila.Parametros3), itemFila.Id);
                 }
                 else
                 {
-                    var idu = int.Parse(itemFila.Parametros1);
-                    var idc = int.Parse(itemFila.Parametros2);
+                    var idUsuario = int.Parse(itemFila.Parametros1);
+                    var idConteudo = int.Parse(itemFila.Parametros2);
 
-                    Tuple<int, int> tple = new Tuple<int, int>(idu, idc);
-                    if (!executados.ContainsKey(tple))
+                    Tuple<int, int> chave = new Tuple<int, int>(idUsuario, idConteudo);
+                    if (!executados.ContainsKey(chave))
                     {
-                        executados.Add(tple, idc);
-                        AtualizarUsuariosTrilhaOriginal(idu, idc);
+                        executados.Add(chave, idConteudo);
+                        AtualizarUsuariosTrilhaOriginal(idUsuario, idConteudo);
                     }
-                    DeletetarrRegistros(idu, idc, itemFila.Id);
+                    DeletarRegistros(idUsuario, idConteudo, itemFila.Id);
                 }
             }
         }
@@ -72,7 +72,7 @@ namespace br.ixvanor.produto.servicos.Persistencia.Repositorios
         /// </summary>
         public void ProcessarItensOld()
         {
-            List<FilaBanco> filaProcesso = ObterTrilhasAhProcessar();
+            List<FilaBanco> filaProcesso = ObterItensDaFilaAProcessar();
 
             Dictionary<Tuple<int, int>, int> executados = new Dictionary<Tuple<int, int>, int>();
 
@@ -82,11 +82,11 @@ namespace br.ixvanor.produto.servicos.Persistencia.Repositorios
 
                 foreach (ConteudoTrilha itemTrilha in conteudoTrilha)
                 {
-                    Tuple<int, int> tple = new Tuple<int, int>(itemTrilha.IdUsuario, itemTrilha.IdConteudo);
-                    if (!executados.ContainsKey(tple))
+                    Tuple<int, int> chave = new Tuple<int, int>(itemTrilha.IdUsuario, itemTrilha.IdConteudo);
+                    if (!executados.ContainsKey(chave))
                     {
 
-                        executados.Add(tple, itemTrilha.IdConteudo);
+                        executados.Add(chave, itemTrilha.IdConteudo);
                         AtualizarUsuariosTrilhaOriginal(itemTrilha.IdUsuario, itemTrilha.IdConteudo);
                     }
                 }
@@ -121,7 +121,7 @@ namespace br.ixvanor.produto.servicos.Persistencia.Repositorios
             }
         }
 
-        private List<FilaBanco> ObterTrilhasAhProcessar()
+        private List<FilaBanco> ObterItensDaFilaAProcessar()
         {
             string sqlConnection = ConfigurationManager.ConnectionStrings["Default"].ConnectionString;
             using (SqlConnection cnn = new SqlConnection(sqlConnection))
@@ -151,7 +151,7 @@ namespace br.ixvanor.produto.servicos.Persistencia.Repositorios
             }
         }
 
-        private void DeletetarrRegistros(int idUsuario, int idConteudo, int idFila)
+        private void DeletarRegistros(int idUsuario, int idConteudo, int idFila)
         {
             string sqlConnection = ConfigurationManager.ConnectionStrings["Default"].ConnectionString;
             using (SqlConnection cnn = new SqlConnection(sqlConnection))
@@ -167,7 +167,7 @@ namespace br.ixvanor.produto.servicos.Persistencia.Repositorios
                 cnn.Execute(sqlQuery, param);
             }
         }
-        private void DeletetarrRegistros(int idTrilha, int idFila)
+        private void DeletarRegistros(int idTrilha, int idFila)
         {
             string sqlConnection = ConfigurationManager.ConnectionStrings["Default"].ConnectionString;
             using (SqlConnection cnn = new SqlConnection(sqlConnection))

@@ -16,10 +16,10 @@ namespace br.ixvanor.produto.servicos.Windsor.Installers
         {
             // StdSchedulerFactory.GetDefaultScheduler returns the same default scheduler on each
             // call, so both names resolve to one shared instance.
-            IScheduler schedulerDeEncerramentoDeProgamas = StdSchedulerFactory.GetDefaultScheduler().Result;
+            IScheduler schedulerDeEncerramentoDeProgramas = StdSchedulerFactory.GetDefaultScheduler().Result;
             IScheduler schedulerDeEncerramentoDeEventos = StdSchedulerFactory.GetDefaultScheduler().Result;
 
-            container.Register(Component.For<IScheduler>().Instance(schedulerDeEncerramentoDeProgamas).Named(Constantes.SchedulerDeEncerramentoAutomaticoDosPorgramas));
+            container.Register(Component.For<IScheduler>().Instance(schedulerDeEncerramentoDeProgramas).Named(Constantes.SchedulerDeEncerramentoAutomaticoDosProgramas));
             container.Register(Component.For<IScheduler>().Instance(schedulerDeEncerramentoDeEventos).Named(Constantes.SchedulerDeEncerramentoAutomaticoDosEventos));
         }
     }
