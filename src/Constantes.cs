@@ -168,9 +168,7 @@ namespace br.ixvanor.produto.servicos
         /// </summary>
         public static string RetornaValor(string chave)
         {
-            var valorFlag = "";
-            var instancia = GerenciadorChaves.ObtenhaInstancia();
-            valorFlag = instancia.ObtenhaValorDaChave(chave);
+            var valorFlag = GerenciadorChaves.ObtenhaInstancia().ObtenhaValorDaChave(chave);
             if (!string.IsNullOrEmpty(valorFlag))
             {
                 return valorFlag;
@@ -179,7 +177,7 @@ namespace br.ixvanor.produto.servicos
             var valorDoAppSettings = ConfigurationManager.AppSettings[chave];
             if (!string.IsNullOrEmpty(valorDoAppSettings))
             {
-                return valorDoAppSettings.ToString();
+                return valorDoAppSettings;
             }
 
             return valorFlag;
@@ -206,9 +204,7 @@ namespace br.ixvanor.produto.servicos
 
         private static string ObterValorString(string chave)
         {
-            var valor = RetornaValor(chave);
-
-            return valor;
+            return RetornaValor(chave);
         }
 
         /// <summary>

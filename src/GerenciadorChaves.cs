@@ -41,7 +41,7 @@ namespace br.ixvanor.produto.servicos
                 var configuracoes = cnx.Query<ConfiguracoesFlag>(sql).ToList();
             // Each load builds a new dictionary. Add throws if two rows share the same Chave.
             _dicionarioValores = new Dictionary<string, string>();
-             configuracoes.ToList().ForEach(x => _dicionarioValores.Add(x.Chave,x.Valor));
+             configuracoes.ForEach(x => _dicionarioValores.Add(x.Chave,x.Valor));
             }
 
         }

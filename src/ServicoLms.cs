@@ -379,31 +379,26 @@ namespace br.ixvanor.produto.servicos
         {
             this._cancellationTokenSource = new CancellationTokenSource();
             var tarefasExecutadas = new List<Task>();
-            var PossuiIntegracaoComAW3 = false;
-            PossuiIntegracaoComAW3 = Constantes.PossuiIntegracaoComAW3;
+            var possuiIntegracaoComAW3 = Constantes.PossuiIntegracaoComAW3;
 
-            var PossuiIntegracaoCurriculoComAW3 = false;
-            PossuiIntegracaoCurriculoComAW3 = Constantes.PossuiIntegracaoCurriculoComAW3;
+            var possuiIntegracaoCurriculoComAW3 = Constantes.PossuiIntegracaoCurriculoComAW3;
 
-            var PossuiIntegracaoCatalogoComAW3 = false;
-            PossuiIntegracaoCatalogoComAW3 = Constantes.PossuiIntegracaoCatalogoComAW3;
+            var possuiIntegracaoCatalogoComAW3 = Constantes.PossuiIntegracaoCatalogoComAW3;
 
-            var PossuiIntegracaoConteudosConcluidosComAW3 = false;
-            PossuiIntegracaoConteudosConcluidosComAW3 = Constantes.PossuiIntegracaoConteudosConcluidosComAW3;
+            var possuiIntegracaoConteudosConcluidosComAW3 = Constantes.PossuiIntegracaoConteudosConcluidosComAW3;
 
-            var PossuiIntegracaoListasComAW3 = false;
-            PossuiIntegracaoListasComAW3 = Constantes.PossuiIntegracaoListasComAW3;
+            var possuiIntegracaoListasComAW3 = Constantes.PossuiIntegracaoListasComAW3;
 
-            if (PossuiIntegracaoComAW3)
+            if (possuiIntegracaoComAW3)
             {
-                if(PossuiIntegracaoCurriculoComAW3)
-                    tarefasExecutadas.AddRange(new[] { Task.Run(() => IniciarTarefaDeEnvioDosCurriculosParaAW3(), this._cancellationTokenSource.Token) });
-                if(PossuiIntegracaoCatalogoComAW3)
-                    tarefasExecutadas.AddRange(new[] { Task.Run(() => IniciarTarefaDeEnvioDoCatalogoDaIxvanorParaOAcervoDaW3(), this._cancellationTokenSource.Token) });
-                if (PossuiIntegracaoConteudosConcluidosComAW3)
-                    tarefasExecutadas.AddRange(new[] { Task.Run(() => IniciarTarefaDeEnvioDosConteudosConcluidosParaAW3(), this._cancellationTokenSource.Token) });
-                if (PossuiIntegracaoListasComAW3)
-                    tarefasExecutadas.AddRange(new[] { Task.Run(() => IniciarTarefaDeEnvioDasListasParaAW3(), this._cancellationTokenSource.Token) });
+                if(possuiIntegracaoCurriculoComAW3)
+                    tarefasExecutadas.Add(Task.Run(() => IniciarTarefaDeEnvioDosCurriculosParaAW3(), this._cancellationTokenSource.Token));
+                if(possuiIntegracaoCatalogoComAW3)
+                    tarefasExecutadas.Add(Task.Run(() => IniciarTarefaDeEnvioDoCatalogoDaIxvanorParaOAcervoDaW3(), this._cancellationTokenSource.Token));
+                if (possuiIntegracaoConteudosConcluidosComAW3)
+                    tarefasExecutadas.Add(Task.Run(() => IniciarTarefaDeEnvioDosConteudosConcluidosParaAW3(), this._cancellationTokenSource.Token));
+                if (possuiIntegracaoListasComAW3)
+                    tarefasExecutadas.Add(Task.Run(() => IniciarTarefaDeEnvioDasListasParaAW3(), this._cancellationTokenSource.Token));
             }
          
             _tarefasContinuas = tarefasExecutadas.ToArray();

@@ -31,11 +31,11 @@ namespace br.ixvanor.produto.servicos.Jobs
         {
             try
             {
-                _log.Info(string.Format("Início da execução do job de atualização do Dashboard Minha Equipe"));
+                _log.Info("Início da execução do job de atualização do Dashboard Minha Equipe");
 
                 _servicoDeAgendamentosDiversos.IniciarAtualizacao();
 
-                _log.Info(string.Format("Fim da execução do job de atualização do Dashboard Minha Equipe"));
+                _log.Info("Fim da execução do job de atualização do Dashboard Minha Equipe");
             }
             catch (Exception ex)
             {

@@ -26,11 +26,11 @@ namespace br.ixvanor.produto.servicos.Jobs
         {
             try
             {
-                _log.Info(string.Format("Início da execução do job de copia de trilha indiv"));
+                _log.Info("Início da execução do job de copia de trilha indiv");
 
                 _servicoTrilhaIndividualCopia.CopiaTrilhaIndiv();
 
-                _log.Info(string.Format("Fim da execução do job de copia de trilha indiv"));
+                _log.Info("Fim da execução do job de copia de trilha indiv");
             }
             catch (Exception ex)
             {

@@ -29,11 +29,11 @@ namespace br.ixvanor.produto.servicos.Jobs
         {
             try
             {
-                _log.Info(string.Format("Início da execução do job de integração em massa"));
+                _log.Info("Início da execução do job de integração em massa");
 
                 _servicoIntegracaoEmMassa.IniciarIntegracao();
 
-                _log.Info(string.Format("Fim da execução do job de integração em massa"));
+                _log.Info("Fim da execução do job de integração em massa");
             }
             catch (Exception ex)
             {

@@ -158,7 +158,7 @@ namespace br.ixvanor.produto.servicos.Servicos
 
                     foreach (var agenda in agendas)
                     {
-                        _servicoDeRegistroDePresencaParaAlunosQueAcessaramAVideoConferencia.RegistrarPresencaParaTodosOsAlunosQueAcessaramAVideoConferencia(agenda.Key, agenda.Select(x => x));
+                        _servicoDeRegistroDePresencaParaAlunosQueAcessaramAVideoConferencia.RegistrarPresencaParaTodosOsAlunosQueAcessaramAVideoConferencia(agenda.Key, agenda);
                     }
                 }
                 catch (Exception ex)

@@ -138,8 +138,7 @@ namespace br.ixvanor.produto.servicos.Servicos
                 try
                 {
                     var envio = GerarOEnvioDosItensAtivosParaAW3(itens);
-                    bool resultado = EnviarOsItensAtivosParaAW3(envio).Result;
-                    sucesso = resultado;
+                    sucesso = EnviarOsItensAtivosParaAW3(envio).Result;
                     break;
                 }
                 catch (Exception e)
@@ -266,8 +265,7 @@ namespace br.ixvanor.produto.servicos.Servicos
                 try
                 {
                     var envio = GerarOEnvioDoItemInativoParaAW3(item);
-                    bool resultado = EnviarOItemInativoParaAW3(envio).Result;
-                    sucesso = resultado;
+                    sucesso = EnviarOItemInativoParaAW3(envio).Result;
                     break;
                 }
                 catch (Exception e)

@@ -182,7 +182,7 @@ namespace br.ixvanor.produto.servicos.Servicos
             var urlAPI = configuracao.Url;
             var cookieContainer = new System.Net.CookieContainer();
             var modulo = "/w3.pdi/";
-            var cookies = new List<RestResponseCookie>();
+            List<RestResponseCookie> cookies;
             // A new token is requested for every group posted. The cookies returned with it are
             // sent back on the import request.
             var tokenAcesso = GetToken(modulo, configuracao, out cookies);
@@ -240,7 +240,7 @@ namespace br.ixvanor.produto.servicos.Servicos
                     _log.Error(response.StatusCode);
                 }
                 return false;
-            };
+            }
         }
         private string GetToken(string modulo, ConfiguracaoAPI configuracao, out List<RestResponseCookie> cookies)
         {

@@ -128,8 +128,7 @@ namespace br.ixvanor.produto.servicos.Servicos
             List<RestResponseCookie> cookies;
             //obtem o token
             string token = GetToken(module, configuracao, out cookies);
-            var handler = new HttpClientHandler() { CookieContainer = cookieContainer };
-            using (var httpClientHandler = handler)
+            using (var httpClientHandler = new HttpClientHandler() { CookieContainer = cookieContainer })
             using (var httpClient = new HttpClient(httpClientHandler, true))
             {
                 var envioJson = JsonConvert.SerializeObject(envio);
@@ -217,9 +216,8 @@ namespace br.ixvanor.produto.servicos.Servicos
             var uri = new Uri(url);
             var baseUrl = string.Format("{0}://{1}", uri.Scheme, uri.Authority);
             var cookieContainer = new CookieContainer();
-            var handler = new HttpClientHandler() { CookieContainer = cookieContainer };
 
-            using (var httpClientHandler = handler)
+            using (var httpClientHandler = new HttpClientHandler() { CookieContainer = cookieContainer })
             using (var httpClient = new HttpClient(httpClientHandler, true))
             {
                 httpClient.BaseAddress = new Uri(baseUrl);

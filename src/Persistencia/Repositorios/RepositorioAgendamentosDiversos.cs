@@ -115,9 +115,7 @@ namespace br.ixvanor.produto.servicos.Persistencia.Repositorios
                 parameters.Add("@Idtrilha", idtrilha);
 
 
-                var listaTrilhas = cnn.Query<ConteudoTrilha>(sql, parameters).ToList();
-
-                return listaTrilhas;
+                return cnn.Query<ConteudoTrilha>(sql, parameters).ToList();
             }
         }
 
@@ -130,9 +128,7 @@ namespace br.ixvanor.produto.servicos.Persistencia.Repositorios
                 // next one.
                 var sql = @"select * from FilaBanco where Executada = 0 ";
 
-                var listaTrilhas = cnn.Query<FilaBanco>(sql).ToList();
-
-                return listaTrilhas;
+                return cnn.Query<FilaBanco>(sql).ToList();
             }
         }
 

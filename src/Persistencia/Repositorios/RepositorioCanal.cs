@@ -34,7 +34,7 @@ namespace br.ixvanor.produto.servicos.Persistencia.Repositorios
         /// </summary>
         public IEnumerable<Canal> ObterTodosOnde(Expression<Func<Canal, bool>> expressao)
         {
-            return (from entity in _session.Query<Canal>() select entity).Where(expressao).ToList();
+            return _session.Query<Canal>().Where(expressao).ToList();
         }
 
         /// <summary>

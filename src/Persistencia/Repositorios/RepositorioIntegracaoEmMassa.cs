@@ -19,7 +19,7 @@ namespace br.ixvanor.produto.servicos.Persistencia.Repositorios
         public int ExisteIntegracaoPendente()
         {
             dynamic importacaoUsuario = _session.CreateSQLQuery(
-                string.Format("SELECT * FROM ImportacaoUsuario WHERE CriadaPor = 'Integracao' AND Situacao = 'AguardandoRegrasSenha'")
+                "SELECT * FROM ImportacaoUsuario WHERE CriadaPor = 'Integracao' AND Situacao = 'AguardandoRegrasSenha'"
                 ).UniqueResult();
 
             // UniqueResult throws when more than one row matches, so at most one pending import is

@@ -40,7 +40,7 @@ namespace br.ixvanor.produto.servicos.Persistencia.Repositorios
             string sqlAtualizacaoHierarquiaPublicosAlvo = @"EXEC PROC_AtualizaHierarquiaPublicosAlvo
                                          /*Executa a proc para atualizar a hierarquia dos publicos alvos, pois existe esta dependencia*/";
 
-             var updateExecutadoCorretamente = _session.CreateSQLQuery(sqlAtualizacaoHierarquiaPublicosAlvo).ExecuteUpdate();
+            _session.CreateSQLQuery(sqlAtualizacaoHierarquiaPublicosAlvo).ExecuteUpdate();
 
             // Declared outside the loop so the catch block can still report which training id was
             // being processed.
